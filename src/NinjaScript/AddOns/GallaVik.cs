@@ -28,7 +28,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 	{
 		/// <summary>
 		/// Column order here must match the field order in Write. ExecutionId has to stay first,
-		/// because Start rebuilds the saved-id set from the text before each line's first comma.
+		/// because Start rebuilds the saved-id set from each line's first field.
 		/// </summary>
 		const string Header = "ExecutionId,Account,Instrument,Root,Action,Quantity,Price,Time,PointValue,TickSize,Commission,OrderName,IsEntry,IsExit";
 
@@ -141,7 +141,11 @@ namespace NinjaTrader.NinjaScript.AddOns
 				{
 					foreach (string line in File.ReadAllLines(filePath))
 					{
-						int comma = line.IndexOf(',');
+						// The id ends at the first comma outside quotes, since a quoted id may hold one.
+						int comma = -1;
+						bool quoted = false;
+						for (int i = 0; i < line.Length && comma < 0; i++)
+							if (line[i] == '"') quoted = !quoted; else if (line[i] == ',' && !quoted) comma = i;
 						// comma > 0 skips blank lines and lines that start with a comma. A quoted
 						// id is unquoted so it matches the raw ExecutionId that Write checks.
 						if (comma > 0) written.Add(Unquote(line.Substring(0, comma)));
