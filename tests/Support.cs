@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
 using NinjaTrader.Cbi;
 using NinjaTrader.Core;
 using NinjaTrader.NinjaScript;
@@ -58,8 +63,9 @@ static class Platform
 // No licence key can be made here, so a test that needs a licence sets the client's state itself.
 static class Licence
 {
-	public static void Set(bool active)
+	public static void Set(bool active, string key = "")
 	{
+		Field("key").SetValue(null, key);
 		Field("token").SetValue(null, active ? "token" : "");
 		Field("expires").SetValue(null, active ? DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds() : 0L);
 	}
@@ -72,5 +78,50 @@ static class Licence
 	public static void Raise(string method)
 	{
 		typeof(SynoraLicensing).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+	}
+}
+
+// The licence client's two server addresses, on this machine; nothing listens there unless a test serves.
+static class Api
+{
+	public static int First, Second;
+
+	[ModuleInitializer]
+	internal static void PointTheClientHere()
+	{
+		var first = new TcpListener(IPAddress.Loopback, 0);
+		var second = new TcpListener(IPAddress.Loopback, 0);
+		first.Start();
+		second.Start();
+		First = ((IPEndPoint)first.LocalEndpoint).Port;
+		Second = ((IPEndPoint)second.LocalEndpoint).Port;
+		first.Stop();
+		second.Stop();
+		Environment.SetEnvironmentVariable("SYNORA_API", "http://127.0.0.1:" + First + ",http://127.0.0.1:" + Second);
+	}
+
+	// Answers every request with this status and body, until disposed.
+	public static HttpListener Serve(int port, int status, string body)
+	{
+		var listener = new HttpListener();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		new Thread(() =>
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerResponse response = listener.GetContext().Response;
+					byte[] bytes = Encoding.UTF8.GetBytes(body);
+					response.StatusCode = status;
+					response.ContentType = body.StartsWith("{") ? "application/json" : "text/html";
+					response.OutputStream.Write(bytes, 0, bytes.Length);
+					response.Close();
+				}
+			}
+			catch (Exception) { }
+		}) { IsBackground = true }.Start();
+		return listener;
 	}
 }

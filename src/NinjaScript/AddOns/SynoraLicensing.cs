@@ -13,8 +13,11 @@ namespace NinjaTrader.NinjaScript.AddOns
     // fresh, and verifies the signature offline. v1.3.7.
     public static class SynoraLicensing
     {
-        // Primary first, backup second.
-        private static readonly string[] Apis = new[]
+        // Primary first, backup second. SYNORA_API, when set, replaces both with its
+        // comma-separated base addresses, in that order.
+        private static readonly string[] Apis = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SYNORA_API"))
+            ? Environment.GetEnvironmentVariable("SYNORA_API").Split(',')
+            : new[]
         {
             "https://api.synora.example",
             "https://synora-api.backup.example"
