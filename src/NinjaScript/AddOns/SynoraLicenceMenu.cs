@@ -159,7 +159,10 @@ namespace NinjaTrader.NinjaScript.AddOns
                             try
                             {
                                 if (added != null && !parentMenu.Items.Contains(added))
-                                    parentMenu.Items.Add(added);
+                                {
+                                    var source = parentMenu.ItemsSource as System.Collections.IList;
+                                    if (source != null) source.Add(added); else parentMenu.Items.Add(added);
+                                }
                             }
                             catch { }
                         };
@@ -203,12 +206,12 @@ namespace NinjaTrader.NinjaScript.AddOns
             Collect(window, all, 0);
             MenuItem pick = null;
             string how = "";
-            // By name first.
+            // By name first, with the same item-count guard, so the placeholder is not picked here.
             foreach (var m in all)
             {
                 if (pick != null)
                     break;
-                if (m.Name == "ControlCenterMenuItemNew" || m.Name == "newMenuItem")
+                if ((m.Name == "ControlCenterMenuItemNew" || m.Name == "newMenuItem") && m.Items.Count > 3)
                 {
                     pick = m;
                     how = "by name";
@@ -382,7 +385,11 @@ namespace NinjaTrader.NinjaScript.AddOns
                     return;
                 added.Click -= OnClick;
                 if (parentMenu != null && parentMenu.Items.Contains(added))
-                    parentMenu.Items.Remove(added);
+                {
+                    // An entry added through the ItemsSource list leaves through it; Items throws then.
+                    var source = parentMenu.ItemsSource as System.Collections.IList;
+                    if (source != null) source.Remove(added); else parentMenu.Items.Remove(added);
+                }
                 added = null;
                 parentMenu = null;
                 ownerWindow = null;
