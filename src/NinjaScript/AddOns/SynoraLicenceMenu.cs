@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using NinjaTrader.Core;
-using NinjaTrader.NinjaScript.AddOns;
 
 namespace NinjaTrader.NinjaScript.AddOns
 {

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using NinjaTrader.Core;
-using NinjaTrader.NinjaScript.AddOns;
 
 namespace NinjaTrader.NinjaScript.AddOns
 {
